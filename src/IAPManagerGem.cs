@@ -184,6 +184,12 @@ public class IAPManagerGem : MonoBehaviour, IStoreListener
                 GameConstan.AddGem(1000);
                 SoundManager.instance.Sound_BuyIAP();
                 break;
+            case "com.cook.cookinggamesmarch2.beginnerpack":
+                GameConstan.AddCoin(4000);
+                GameConstan.AddGem(25);
+                PlayerPrefs.SetInt("is_buy_starter_pack", 1);
+                SoundManager.instance.Sound_BuyIAP();
+                break;
                 #endregion
         }
         PlayerPrefs.SetInt("buyAnyThing", 1);
@@ -350,6 +356,12 @@ public class IAPManagerGem : MonoBehaviour, IStoreListener
         {
             Debug.Log(string.Format("Success Purchase: Product: '{0}'", args.purchasedProduct.definition.id));
             addCoinGem("com.cook.cookinggamesmarch2.megachefpack");
+        }
+
+        else if (String.Equals(args.purchasedProduct.definition.id, "com.cook.cookinggamesmarch2.beginnerpack", StringComparison.Ordinal))
+        {
+            Debug.Log(string.Format("Success Purchase: Product: '{0}'", args.purchasedProduct.definition.id));
+            addCoinGem("com.cook.cookinggamesmarch2.beginnerpack");
         }
 
         // Or ... an unknown product has been purchased by this user.

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TutorialUpgrade : MonoBehaviour
+{
+    public static bool isTutorial;
+}
