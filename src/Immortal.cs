@@ -17,7 +17,7 @@ public class Immortal : MonoBehaviour {
     private string sound = "isSound";
 
     private void OnEnable() {
-        _audioMixed.SetFloat(sound, 0);
+        _audioMixed.SetFloat(sound, unmute);
         instance = this;
         DontDestroyOnLoad(gameObject);
 
