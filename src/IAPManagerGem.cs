@@ -108,7 +108,7 @@ public class IAPManagerGem : MonoBehaviour, IStoreListener
         SoundManager.instance.SoundButtonClick();
         switch (UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name)
         {
-            #region #IAPCoins
+            #region #IAPGems
 
             case "5Gems":
                 BuyProductID("com.cook.cookinggamesmarch2.5gems");
